@@ -193,7 +193,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
             }
             catch (Exception ex)
             {
-                LogHelper.RunLog(ex.ToString());
+                ZCLogger.SaveError(ex);
             }
 
             return temp;
