@@ -62,7 +62,7 @@ public class UtilityTests
     }
 
     [Fact]
-    public void AlarmRingsUntilItsTimeOrStopAll()
+    public void AlarmRingsUntilItsTimeOrStopped()
     {
         string wav = WriteWav(NewFolder());
         AlarmRingManager manager = new AlarmRingManager();
@@ -71,6 +71,8 @@ public class UtilityTests
 
         Assert.True(manager.StartAlarm(10));
         Assert.True(manager.StartAlarm(11));
+        Assert.True(manager.StopAlarm(11));
+        Assert.False(manager.dictMessageIDtoAlarm[11].isRinging);
         Assert.True(manager.dictMessageIDtoAlarm[10].isRinging);
         Stopwatch watch = Stopwatch.StartNew();
         while (manager.dictMessageIDtoAlarm[10].isRinging && watch.Elapsed.TotalSeconds < 10)
@@ -78,8 +80,8 @@ public class UtilityTests
             Thread.Sleep(100);
         }
         Assert.False(manager.dictMessageIDtoAlarm[10].isRinging);
-        Assert.True(manager.dictMessageIDtoAlarm[11].isRinging);
 
+        Assert.True(manager.StartAlarm(11));
         manager.StopAllAlarm();
         Assert.False(manager.dictMessageIDtoAlarm[11].isRinging);
     }

@@ -154,7 +154,10 @@ namespace WELLAVIO.EAP.Utility
             if (dictMessageIDtoAlarm.ContainsKey(MessageID))
             {
                 dictMessageIDtoAlarm[MessageID].StopAlarm();
-                timerRing.Stop();
+                if (!dictAlarmIDtoAlarm.Values.Any(ring => ring.isRinging))
+                {
+                    timerRing.Stop();
+                }
                 return true;
             }
             return false;
