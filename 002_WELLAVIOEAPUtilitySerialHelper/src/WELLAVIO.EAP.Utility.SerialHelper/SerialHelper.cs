@@ -45,6 +45,10 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
                 return;
             }
 
+            if (serialPort != null)
+            {
+                serialPort.Close();
+            }
             serialPort = new SerialPort();
             //设置基本属性串口名，通过获取的实际串口和配置串口进行对比，如果不一致，则强制采用配置的进行实例化
             serialPort.PortName = currentPortName;
@@ -194,6 +198,10 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
             catch (Exception ex)
             {
                 ZCLogger.SaveError(ex);
+                if (serialPort != null)
+                {
+                    Stop();
+                }
             }
 
             return temp;
