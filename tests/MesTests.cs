@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Collections.Generic;
 using System.Xml;
 using MesServer;
 using WELLAVIO.Net.WCFClient;
@@ -103,5 +106,26 @@ public class MesTests
     {
         Assert.True(MESHelper.InitializeMesInterface());
         Assert.StartsWith("[WebMethod]\r\npublic string CheckSN(string sn,string eqpID)", MESHelper.dictNameToMesMethod["CheckSN"].MakeDebugCode());
+    }
+}
+
+// Apart from MesTests so that its wait of the request's Timeout (100 s) runs beside the other tests.
+public class MesTimeOutTests
+{
+    [Fact]
+    public void MesThatAcceptsButNeverAnswersGivesTimeOut()
+    {
+        TcpListener silentMes = new TcpListener(IPAddress.Loopback, 0);
+        silentMes.Start();
+        try
+        {
+            string url = "http://localhost:" + ((IPEndPoint)silentMes.LocalEndpoint).Port + "/MesService.asmx";
+            XmlNode resultNode;
+            Assert.Equal(MESResult.TimeOut, MesMethod.CallWebService(url, "CheckSN", new List<SoapParameter>(), out resultNode));
+        }
+        finally
+        {
+            silentMes.Stop();
+        }
     }
 }

@@ -618,7 +618,11 @@ namespace WELLAVIO.Net.WCFClient
                 }
 
                 IAsyncResult asyncResult = webRequest.BeginGetResponse(null, null);
-                asyncResult.AsyncWaitHandle.WaitOne();
+                if (!asyncResult.AsyncWaitHandle.WaitOne(webRequest.Timeout))
+                {
+                    webRequest.Abort();
+                    return MESResult.TimeOut;
+                }
 
                 string strXML = "";
                 using (WebResponse webResponse = webRequest.EndGetResponse(asyncResult))
@@ -656,6 +660,10 @@ namespace WELLAVIO.Net.WCFClient
             catch (Exception ee)
             {
                 ZCLogger.SaveError(ee);
+                if (ee is WebException && ((WebException)ee).Status == WebExceptionStatus.Timeout)
+                {
+                    return MESResult.TimeOut;
+                }
             }
             return MESResult.UnknownError;
         }
