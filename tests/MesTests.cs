@@ -1,8 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Collections.Generic;
 using System.Xml;
 using MesServer;
 using WELLAVIO.Net.WCFClient;
