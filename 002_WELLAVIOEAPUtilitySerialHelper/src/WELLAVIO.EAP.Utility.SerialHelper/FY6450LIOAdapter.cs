@@ -63,7 +63,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
         {
             get
             {
-                return (IntPtr) hDevice != HERROR;   
+                return hDevice != HERROR;
             }
         }
 
@@ -73,7 +73,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
             {
                 CloseDevice();
                 hDevice = FY6450L_OpenDevice(0);
-                if ((IntPtr)hDevice != HERROR) return true;
+                if (hDevice != HERROR) return true;
             }
             catch (Exception e)
             {
