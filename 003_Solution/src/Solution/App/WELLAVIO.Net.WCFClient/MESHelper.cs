@@ -28,7 +28,7 @@ namespace WELLAVIO.Net.WCFClient
                 doc.Load(strMesSettingPath);
                 XmlNode rootNode = doc.SelectSingleNode("Configuration").SelectSingleNode("ClientApp");
 
-                strMesUrl = Convert.ToString(rootNode.SelectSingleNode("MesURL").InnerText);
+                strMesUrl = rootNode.SelectSingleNode("MesURL").InnerText;
 
                 XmlNodeList methodNodeList = rootNode.SelectSingleNode("MesInterface").SelectNodes("Method");
                 dictFuncCodeToMesMethod.Clear();

@@ -36,9 +36,9 @@ namespace WELLAVIO.Net.WCFClient
         {
             try
             {
-                strMethodName = Convert.ToString(rootNode.Attributes["name"].Value);
+                strMethodName = rootNode.Attributes["name"].Value;
                 iFuncCode = Convert.ToInt32(rootNode.Attributes["funcCode"].Value);
-                strPathToTable = Convert.ToString(rootNode.Attributes["pathToTable"].Value);
+                strPathToTable = rootNode.Attributes["pathToTable"].Value;
 
                 string[] strArray = strPathToTable.Split('|');
                 listPathToTable.Clear();

@@ -43,9 +43,9 @@ namespace WELLAVIO.Net.WCFClient
         {
             try
             {
-                VPName = Convert.ToString(rootNode.Attributes["name"].Value);                
-                VPType = Convert.ToString(rootNode.Attributes["type"].Value);
-                VPValue = Convert.ToString(rootNode.Attributes["value"].Value);
+                VPName = rootNode.Attributes["name"].Value;
+                VPType = rootNode.Attributes["type"].Value;
+                VPValue = rootNode.Attributes["value"].Value;
                 bool bCompact = false;
                 try
                 {
