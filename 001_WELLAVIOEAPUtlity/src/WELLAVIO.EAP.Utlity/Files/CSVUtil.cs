@@ -16,12 +16,11 @@ namespace WELLAVIO.EAP.Utlity
         public static void SaveResultCSV(string path, string msg)
         {
             string fileName = string.Format("{0}.csv", "Result" + DateTime.Now.ToString("yyyy_MM_dd"));
-            string pathFile = path;
-            if (!Directory.Exists(pathFile))
+            if (!Directory.Exists(path))
             {
-                Directory.CreateDirectory(pathFile);
+                Directory.CreateDirectory(path);
             }
-            fileName = Path.Combine(pathFile, fileName);
+            fileName = Path.Combine(path, fileName);
             //save file
             using (FileStream fs = new FileStream(fileName, FileMode.Append, FileAccess.Write))
             {
@@ -39,12 +38,11 @@ namespace WELLAVIO.EAP.Utlity
         public static void SaveProcessingCSV(string path, string msg)
         {
             string fileName = string.Format("{0}.csv", "Processing" + DateTime.Now.ToString("yyyy_MM_dd"));
-            string pathFile = path;
-            if (!Directory.Exists(pathFile))
+            if (!Directory.Exists(path))
             {
-                Directory.CreateDirectory(pathFile);
+                Directory.CreateDirectory(path);
             }
-            fileName = Path.Combine(pathFile, fileName);
+            fileName = Path.Combine(path, fileName);
             //save file
             using (FileStream fs = new FileStream(fileName, FileMode.Append, FileAccess.Write))
             {

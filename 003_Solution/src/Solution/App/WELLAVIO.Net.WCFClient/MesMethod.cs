@@ -371,7 +371,7 @@ namespace WELLAVIO.Net.WCFClient
                     strRetValues = "1;" + ret.ToString() + ";";
                     for (int i = 2; i < listOutParameter.Count; i++)
                     {
-                        strRetValues += string.Format(";");
+                        strRetValues += ";";
                     }
                     if (strRetValues.EndsWith(";"))
                     {
@@ -385,7 +385,7 @@ namespace WELLAVIO.Net.WCFClient
                 strRetValues = "1;UnknownError;";
                 for (int i = 2; i < listOutParameter.Count; i++)
                 {
-                    strRetValues += string.Format(";");
+                    strRetValues += ";";
                 }
                 if (strRetValues.EndsWith(";"))
                 {
@@ -590,7 +590,6 @@ namespace WELLAVIO.Net.WCFClient
             wsResultNode = null;
             try
             {
-                string url = strMesUrl;
                 string action = string.Format("http://tempuri.org/{0}", strMethodName);
 
                 string inParamStr = string.Format("<{0}  xmlns=\"http://tempuri.org/\">", strMethodName);
@@ -609,7 +608,7 @@ namespace WELLAVIO.Net.WCFClient
                     return MESResult.UnknownError;
                 }
 
-                HttpWebRequest webRequest = CreateWebRequest(url, action);
+                HttpWebRequest webRequest = CreateWebRequest(strMesUrl, action);
 
                 MESResult ret = InsertSoapEnvelopeIntoWebRequest(soapEnvelopeXml, webRequest);
                 if (ret != MESResult.RetOK)
