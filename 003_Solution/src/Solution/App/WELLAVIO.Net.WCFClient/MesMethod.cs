@@ -126,31 +126,31 @@ namespace WELLAVIO.Net.WCFClient
         {
             try
             {
-                MesMethod vmClone = new MesMethod();
-                vmClone.strRetValues = strRetValues;
-                vmClone.strMethodName = strMethodName;
-                vmClone.strPathToTable = strPathToTable;
-                vmClone.strHandShakeGroup = strHandShakeGroup;
-                vmClone.listPathToTable.Clear();
+                MesMethod methodClone = new MesMethod();
+                methodClone.strRetValues = strRetValues;
+                methodClone.strMethodName = strMethodName;
+                methodClone.strPathToTable = strPathToTable;
+                methodClone.strHandShakeGroup = strHandShakeGroup;
+                methodClone.listPathToTable.Clear();
                 for (int i = 0; i < listPathToTable.Count; i++)
                 {
-                    vmClone.listPathToTable.Add(listPathToTable[i]);
+                    methodClone.listPathToTable.Add(listPathToTable[i]);
                 }
-                vmClone.iFuncCode = iFuncCode;
+                methodClone.iFuncCode = iFuncCode;
                 foreach (KeyValuePair<string, SoapParameter> kvp in dictInParameter)
                 {
                     SoapParameter soapClone = kvp.Value.Clone();
-                    vmClone.dictInParameter.Add(soapClone.VPName, soapClone);
-                    vmClone.listInParameter.Add(soapClone);
+                    methodClone.dictInParameter.Add(soapClone.VPName, soapClone);
+                    methodClone.listInParameter.Add(soapClone);
                 }
                 foreach (KeyValuePair<string, SoapParameter> kvp in dictOutParameter)
                 {
                     SoapParameter soapClone = kvp.Value.Clone();
-                    vmClone.dictOutParameter.Add(soapClone.VPName, soapClone);
-                    vmClone.listOutParameter.Add(soapClone);
+                    methodClone.dictOutParameter.Add(soapClone.VPName, soapClone);
+                    methodClone.listOutParameter.Add(soapClone);
                 }
 
-                return vmClone;
+                return methodClone;
             }
             catch (Exception ee)
             {
@@ -212,10 +212,10 @@ namespace WELLAVIO.Net.WCFClient
                         if (Convert.ToInt32(listOutParameter[0].listRetValueNode[0].InnerText) == 0)
                         {
                             bool bAllCheckOK = true;
-                            int iNG = listOutParameter[0].listRetValueNode.Count;
+                            int iRowCount = listOutParameter[0].listRetValueNode.Count;
                             for (int i = 0; i < listOutParameter.Count; i++)
                             {
-                                if (listOutParameter[i].listRetValueNode.Count != iNG)
+                                if (listOutParameter[i].listRetValueNode.Count != iRowCount)
                                 {
                                     bAllCheckOK = false;
                                     return false;
@@ -734,8 +734,8 @@ namespace WELLAVIO.Net.WCFClient
                 SoapParameter sp = listInParameter[i];
                 strCode += string.Format("{0} {1},", sp.VPType == "integer" ? "int" : sp.VPType, sp.VPName);
             }
-            SoapParameter spx = listInParameter[listInParameter.Count -1];
-            strCode += string.Format("{0} {1}", spx.VPType == "integer" ? "int" : spx.VPType, spx.VPName);
+            SoapParameter lastInParam = listInParameter[listInParameter.Count -1];
+            strCode += string.Format("{0} {1}", lastInParam.VPType == "integer" ? "int" : lastInParam.VPType, lastInParam.VPName);
             strCode += ")\r\n";
 
 
@@ -771,12 +771,12 @@ namespace WELLAVIO.Net.WCFClient
             strCode += "rspStr += \"<NewDataSet xmlns=\\\"\\\">\";\r\n";
             strCode += "rspStr += \"<Table diffgr:id=\\\"Table1\\\" msdata:rowOrder=\\\"0\\\">\";\r\n";
 
-            SoapParameter spxx = listInParameter[0];
+            SoapParameter firstInParam = listInParameter[0];
             for (int i = 0; i < listOutParameter.Count; i++)
             {
                 SoapParameter sp = listOutParameter[i];
                 strCode += string.Format("rspStr += string.Format(\"<{0}>{1}Rsp{{0}}</{2}>\",{3});\r\n",
-                    sp.VPName,sp.VPName, sp.VPName, spxx.VPName);
+                    sp.VPName,sp.VPName, sp.VPName, firstInParam.VPName);
             }
 
             strCode += "rspStr += \"</Table>\";\r\n";
