@@ -133,7 +133,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
         /// <returns></returns>
         public bool Open(SerialPortModel sp)
         {
-            bool temp = false;
+            bool opened = false;
             try
             {
                 StartSerialPortMonitor(sp);
@@ -144,15 +144,15 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
                         if (!serialPort.IsOpen)
                         {
                             serialPort.Open();
-                            temp = true;
+                            opened = true;
                             break;
                         }
-                        temp = true;
+                        opened = true;
                         break;
                     }
                     catch (Exception)
                     {
-                        temp = false;
+                        opened = false;
                     }
                 }
             }
@@ -162,7 +162,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
                 throw;
             }
 
-            return temp;
+            return opened;
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
         /// <returns></returns>
         public bool SendText(string hexValues, SerialPortModel sp)
         {
-            bool temp = false;
+            bool sent = false;
             try
             {
                 if (Open(sp))//主要有备用串口发送切换命令
@@ -190,7 +190,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
 
                     serialPort.Write(byteData, 0, byteData.Length);
 
-                    temp = true;
+                    sent = true;
                     //关闭串口
                     Stop();
                 }
@@ -204,7 +204,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
                 }
             }
 
-            return temp;
+            return sent;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
         /// <returns></returns>
         public bool SendText(byte[] buffer, SerialPortModel sp)
         {
-            bool temp = false;
+            bool sent = false;
             //先打开串口
             try
             {
@@ -223,14 +223,14 @@ namespace WELLAVIO.EAP.Utility.SerialHelper
                 {
                     //发送命令
                     serialPort.Write(buffer, 0, buffer.Length);
-                    temp = true;
+                    sent = true;
                 }
             }
             catch (Exception ex)
             {
                 ZCLogger.SaveError(ex);
             }
-            return temp;
+            return sent;
         }
 
         public void Stop()
