@@ -659,7 +659,7 @@ namespace WELLAVIO.Net.WCFClient
             catch (Exception ee)
             {
                 ZCLogger.SaveError(ee);
-                if (ee is WebException && ((WebException)ee).Status == WebExceptionStatus.Timeout)
+                if (ee is WebException webException && webException.Status == WebExceptionStatus.Timeout)
                 {
                     return MESResult.TimeOut;
                 }
